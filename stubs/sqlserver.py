@@ -41,8 +41,7 @@ def parametros(datos):
         valor = b''
         if maximo == 0xFFFF:  # PLP: total length, then chunks until an empty one
             i += 8
-            while struct.unpack_from('<I', datos, i)[0]:
-                n = struct.unpack_from('<I', datos, i)[0]
+            while n := struct.unpack_from('<I', datos, i)[0]:
                 valor += datos[i + 4:i + 4 + n]
                 i += 4 + n
             i += 4
@@ -83,7 +82,7 @@ LOGIN = (b'\xe3\x08\x00\x07\x05' + COLACION + b'\x00' + b'\xad' + struct.pack('<
 class Conexion(socketserver.StreamRequestHandler):
     def handle(self):
         while True:
-            tipo, datos = None, b''
+            datos = b''
             while True:
                 cabecera = self.rfile.read(8)
                 if len(cabecera) < 8:
