@@ -51,15 +51,15 @@ namespace IxneTor.Models
             List<string> archivosCoincidentes = new List<string>();
 
             string carpetaUploads = System.Web.HttpContext.Current.Server.MapPath("~/uploads");
-            string[] archivos = System.IO.Directory.GetFiles(carpetaUploads);
+            string[] archivos = Directory.GetFiles(carpetaUploads);
 
             foreach (string rutaArchivo in archivos)
             {
-                string nombreArchivoSinExtension = System.IO.Path.GetFileNameWithoutExtension(rutaArchivo);
+                string nombreArchivoSinExtension = Path.GetFileNameWithoutExtension(rutaArchivo);
 
                 if (nombreArchivoSinExtension.Equals(tituloLibro, StringComparison.OrdinalIgnoreCase))
                 {
-                    string nombreArchivo = System.IO.Path.GetFileName(rutaArchivo);
+                    string nombreArchivo = Path.GetFileName(rutaArchivo);
                     string rutaRelativa = System.Web.VirtualPathUtility.ToAbsolute("~/uploads/" + nombreArchivo);
                     archivosCoincidentes.Add(rutaRelativa);
                 }
